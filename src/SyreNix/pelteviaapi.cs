@@ -61,7 +61,7 @@ namespace SyreNix
                     }
                     return default(DataSet);
                 }
-                lcsqlbillcurtype = "select bill_curtype  from  client_vw where firm_number in ( " + tcFirmFilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
+                lcsqlbillcurtype = "select bill_curtype  from  client_vw client where firm_number in ( " + tcFirmFilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcsqlbillcurtype, loVelmera.gcConn);
                 loVelmera.moDataadapter.Fill(loDatatable);
                 // With no row, lcSql stays null and the statement still runs with no bill
@@ -152,7 +152,7 @@ namespace SyreNix
                     }
                     return default(DataTable);
                 }
-                lcsqlbillcurtype = "select bill_curtype  from  client_vw where firm_number in ( " + tcFirmfilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
+                lcsqlbillcurtype = "select bill_curtype  from  client_vw client where firm_number in ( " + tcFirmfilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcsqlbillcurtype, loVelmera.gcConn);
                 loVelmera.moDataadapter.Fill(loDatatable);
                 string lcClientfilter = string.Empty;
@@ -161,7 +161,7 @@ namespace SyreNix
                     lcbill_curtype = Convert.ToString(loDatatable.Rows[0]["bill_curtype"]);
                     // The filter carries the escaped client code followed by the bill currency
                     // condition. Only the first bill currency row is used when several match.
-                    lcClientfilter = Quotesql(tcClientcode) + " and client.bill_curtype='" + lcbill_curtype+ "'";
+                    lcClientfilter = Quotesql(tcClientcode) + "' and client.bill_curtype='" + lcbill_curtype+ "'";
 
                 }
                 else {
@@ -276,7 +276,7 @@ namespace SyreNix
                     }
                     return default(DataSet);
                 }
-                lcSql = "select bill_curtype  from  client_vw where firm_number in ( " + tcFirmFilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
+                lcSql = "select bill_curtype  from  client_vw client where firm_number in ( " + tcFirmFilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcSql, loVelmera.gcConn);
                 int aFilled = loVelmera.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count > 0)
@@ -338,11 +338,11 @@ namespace SyreNix
                     if (loDTtcphrasedesc.Rows[b]["ttsementtype"].ToString().Trim().ToUpperInvariant() != "ROI" && loDTtcphrasedesc.Rows[b]["ttsementtype"].ToString().Trim().ToUpperInvariant() != "ROIINT" && loDTtcphrasedesc.Rows[b]["ttsementtype"].ToString().Trim().ToUpperInvariant() != "BOI" && loDTtcphrasedesc.Rows[b]["ttsementtype"].ToString().Trim().ToUpperInvariant() != "BOIINT")
                     {
                         // The first row added to a list opens it with " select", and each later
-                        // row adds " union" before its columns. The flag records whether the list
+                        // row adds " union select" before its columns. The flag records whether the list
                         // has had its first row.
                         if (llbSQN == true)
                         {
-                            lcSQN += " union";
+                            lcSQN += " union select";
                         }
                         else
                         {
@@ -360,7 +360,7 @@ namespace SyreNix
                     {
                         if (llbSQB == true)
                         {
-                            lcSQB += " union";
+                            lcSQB += " union select";
                         }
                         else
                         {
@@ -375,7 +375,7 @@ namespace SyreNix
                     {
                         if (llbSQP == true)
                         {
-                            lcSQP += " union";
+                            lcSQP += " union select";
                         }
                         else
                         {
@@ -390,7 +390,7 @@ namespace SyreNix
                     {
                         if (llbSQBOAD == true)
                         {
-                            lcSQBOA += " union";
+                            lcSQBOA += " union select";
                         }
                         else
                         {
@@ -405,7 +405,7 @@ namespace SyreNix
                     {
                         if (llbSQROAD == true)
                         {
-                            lcSQROA += " union";
+                            lcSQROA += " union select";
                         }
                         else
                         {
@@ -524,7 +524,7 @@ namespace SyreNix
                     return default(DataTable);
                 }
 
-                lcsqlbillcurtype = "select bill_curtype  from  client_vw where firm_number in ( " + tcFirmFilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
+                lcsqlbillcurtype = "select bill_curtype  from  client_vw client where firm_number in ( " + tcFirmFilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcsqlbillcurtype, loVelmera.gcConn);
                 int aFilled = loVelmera.moDataadapter.Fill(loDatatable);
                 lcClientfilter = string.Empty;
@@ -532,7 +532,7 @@ namespace SyreNix
                 {
                     lcbill_curtype = Convert.ToString(loDatatable.Rows[0]["bill_curtype"]);
                     // Only the first bill currency row is used when the client has several.
-                    lcClientfilter = Quotesql(tcClientcode) + " and client.bill_curtype='" + lcbill_curtype + "'";
+                    lcClientfilter = Quotesql(tcClientcode) + "' and client.bill_curtype='" + lcbill_curtype + "'";
 
                 }
                 else

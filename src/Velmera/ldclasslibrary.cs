@@ -398,7 +398,7 @@ namespace Velmera
                                              "    ELSE CASE WHEN EXCH_USTKXCHGTRATE.CAPTURED_ESCROW_FLAG= 1 THEN 'ESCROW'" +
                                              "              ELSE CASE WHEN EXCH_USTKXCHGTRATE.CAPTURED_SOD_FLAG= 'Y' THEN 'SOD'" +
                                              "                        ELSE CASE WHEN EXCH_USTKXCHGTRATE.CAPTURED_EOD_FLAG= 'Y' THEN 'EOD' END" +
-                                             "               END " +
+                                             "               END END " +
                                              "	END CLSTYPE," +
 
                                              "	EXCH_USTKXCHGTRATE.SPOT_CLOSING_PRICE CLOSEDRATE, " +
