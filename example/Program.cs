@@ -30,7 +30,7 @@ namespace example
             loVelmera.WriteToErrorLog("EXAMPLE ENTRY", "", "EXAMPLE", loVelmera.gcFirmnumber, loVelmera.gcUserid + loVelmera.gcLoginipaddress, "");
             Console.WriteLine("2 ERROR LOG WRITTEN: " + AppDomain.CurrentDomain.BaseDirectory + "ErrorLog\\ErrLog.txt");
             Reopen(loVelmera);
-            Print("3 CLOSING MARKET RATE", loVelmera.Closingmarketrate(0, false, 1), loVelmera);
+            Print("3 CLOSING MARKET RATE", loVelmera.Closingmarketrate(1, false, 1), loVelmera);
             Reopen(loVelmera);
             Console.WriteLine("4 FIRM LIST " + lcFirmfilter + ": " + loApi.Getfirmlist(lcFirmfilter, loVelmera));
             Reopen(loVelmera);

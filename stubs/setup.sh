@@ -29,8 +29,9 @@ mysql "$db" -e "CREATE FUNCTION TRUNC(tdDate DATETIME) RETURNS DATETIME DETERMIN
 
 arch=$(uname -m)
 reg=/etc/mono/registry/LocalMachine
-for key in "hardware/description/system/centralprocessor" \
-           "system/currentcontrolset/control/session manager/environment" \
+mkdir -p "$reg/hardware/description/system/centralprocessor/0"
+echo "<values><value name=\"ProcessorNameString\" type=\"string\">$arch</value></values>" > "$reg/hardware/description/system/centralprocessor/0/values.xml"
+for key in "system/currentcontrolset/control/session manager/environment" \
            "system/controlset001/control/session manager/environment"; do
   mkdir -p "$reg/$key"
   cat > "$reg/$key/values.xml" <<XML

@@ -37,8 +37,8 @@ namespace tests
                 "INSERT INTO EXCH_CTRL_TABLE VALUES ('101', 'B'); INSERT INTO EXCH_CTRL_TABLE VALUES ('202', 'S');" +
                 "INSERT INTO EXCHANGE_MARKETRATE VALUES ('101', 'B', TRUNC(SYSDATE), 'EOD', 1, TRUNC(SYSDATE), 'Y', 1, 0);" +
                 "INSERT INTO EXCHANGE_MARKETRATE VALUES ('202', 'S', TRUNC(SYSDATE), 'EOD', 2, TRUNC(SYSDATE), 'Y', 2, 0);" +
-                "INSERT INTO PROCESS_LOG VALUES ('101', 'B', TRUNC(SYSDATE), 1, 'E1', 'CLOSED');" +
-                "INSERT INTO DATA_SESSION VALUES (7, DATE '2026-01-01');" +
+                "INSERT INTO PROCESS_LOG VALUES ('101', 'B', TRUNC(SYSDATE), 1, 'E1', 'CLOSED'); INSERT INTO PROCESS_LOG VALUES ('202', 'S', TRUNC(SYSDATE), 1, 'E1', 'CLOSED');" +
+                "INSERT INTO DATA_SESSION VALUES (7, DATE '2026-01-01'); INSERT INTO DATA_SESSION VALUES (6, DATE '2025-01-01');" +
                 "INSERT INTO HR_INITIAL_MASTER VALUES ('E1', 'MR', 'RAVI', 'K', 'SHAH');" +
                 "INSERT INTO EXCH_USTKXCHGTRATE VALUES ('101', 'B', 'INFY', 'FUT', DATE '2026-11-30', 1650, 0, 0, 'N', 'Y');" +
                 "INSERT INTO EXCH_USTKXCHGTRATE VALUES ('202', 'S', 'TCS', 'FUT', DATE '2026-11-30', 3400, 0, 1, 'N', 'Y');" +
@@ -46,8 +46,9 @@ namespace tests
                 "INSERT INTO EXCH_SCRIPTRATE VALUES ('202', 'NFO', 'S', 'TCS', 'FUT', DATE '2026-11-01', DATE '2026-12-31', DATE '2026-11-30');" +
                 "INSERT INTO EXCH_UFCSTMST VALUES ('101', 'INFY', 'B', 'FUTSTK'); INSERT INTO EXCH_UFCSTMST VALUES ('202', 'TCS', 'S', 'FUTSTK');");
 
-            DataTable loEodcash = Database.Session().Closingmarketrate(0, false, 1);
+            DataTable loEodcash = Database.Session().Closingmarketrate(7, false, 1);
             Assert.Equal(1, loEodcash.Rows.Count);
+            Assert.Equal(7m, loEodcash.Rows[0]["SESSIONID"]);
             Assert.Equal("BSE", loEodcash.Rows[0]["EXCHANGE1"]);
             Assert.Equal("MR RAVI K SHAH", loEodcash.Rows[0]["PROCESSBY"]);
             Assert.Equal("01_CASH", loEodcash.Rows[0]["EXPOSURE"]);

@@ -126,11 +126,11 @@ namespace Velmera
             catch (Exception lo_Exc)
             {
                 int lnErrorLineNo = 0;
-                if (Regex.IsMatch(lo_Exc.StackTrace, "line"))
+                if (Regex.IsMatch(lo_Exc.StackTrace, "line \\d"))
                 {
                     if (Regex.Match(lo_Exc.StackTrace, "line").Index > 0)
                     {
-                        lnErrorLineNo = Convert.ToInt32(lo_Exc.StackTrace.Substring(lo_Exc.StackTrace.IndexOf("line", 0) + 6));
+                        lnErrorLineNo = Convert.ToInt32(Regex.Match(lo_Exc.StackTrace, "line (\\d+)").Groups[1].Value);
                     }
                 }
 
@@ -203,17 +203,20 @@ namespace Velmera
                 lo_StreamWriter.WriteLine("SQL QUERY.." + tcSqlquery);
                 lo_StreamWriter.WriteLine("WORKING SET SPACE.." + lnWorkingSet64.ToString());
 
-                // The processor values come from registry keys under HKEY_LOCAL_MACHINE.
+                // The processor values come from registry keys under HKEY_LOCAL_MACHINE, the name and
+                // MHz from the first processor's own key.
                 // OpenSubKey returns null when a key is missing, and GetValue returns null when a
                 // value is missing; a null value is written as an empty placeholder in the
                 // formatted lines.
                 RegistryKey lo_registri = Registry.LocalMachine;
-                lo_registri = lo_registri.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor");
-                Object lo_ProcessNameValue = lo_registri.GetValue("Processor_Architecture");
+                lo_registri = lo_registri.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0");
+                Object lo_ProcessNameValue = lo_registri.GetValue("ProcessorNameString");
+                lo_registri.Close();
                 lo_StreamWriter.WriteLine("NAME OF THE PROCESSOR..{0}", lo_ProcessNameValue);
                 RegistryKey lo_registry = Registry.LocalMachine;
-                lo_registry = lo_registry.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor");
+                lo_registry = lo_registry.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0");
                 Object lo_ProcessMheValue = lo_registry.GetValue("~MHz");
+                lo_registry.Close();
                 lo_StreamWriter.WriteLine("MHZ OF THE PROCESSOR..{0}", lo_ProcessMheValue);
 
                 RegistryKey lo_CentralProcessRegistry = Registry.LocalMachine;
@@ -227,6 +230,7 @@ namespace Velmera
                     {
                         lo_StreamWriter.WriteLine("CENTRAL PROCESSOR ARCHITECTURE..{0}", lo_CentralProcessValue);
                     }
+                    lo_CentralProcessRegistry.Close();
                 }
 
                 RegistryKey lo_ProcessIdentifierRegistry = Registry.LocalMachine;
@@ -238,6 +242,7 @@ namespace Velmera
                     {
                         lo_StreamWriter.WriteLine("CENTRAL PROCESSOR IDENTIFIER..{0}", lo_ProcessIdentifierValue);
                     }
+                    lo_ProcessIdentifierRegistry.Close();
                 }
 
                 RegistryKey lo_CentralProcessRegistry32 = Registry.LocalMachine;
@@ -255,6 +260,7 @@ namespace Velmera
                         lo_StreamWriter.WriteLine("CURRENT DATE AND TIME.." + DateTime.Now.ToString());
                         lo_StreamWriter.WriteLine("-------------------------------------------------------------------------------");
                     }
+                    lo_CentralProcessRegistry32.Close();
                 }
 
                 // Closing the writer flushes the buffered lines to the file; if an exception is
@@ -265,11 +271,11 @@ namespace Velmera
             catch (Exception Exc)
             {
                 string lcErrLineNo = string.Empty;
-                if (Regex.IsMatch(Exc.StackTrace, "line"))
+                if (Regex.IsMatch(Exc.StackTrace, "line \\d"))
                 {
                     if (Regex.Match(Exc.StackTrace, "line").Index > 0)
                     {
-                        lcErrLineNo = Convert.ToString(Exc.StackTrace.Substring(Exc.StackTrace.IndexOf("line", 0) + 6));
+                        lcErrLineNo = Convert.ToString(Regex.Match(Exc.StackTrace, "line (\\d+)").Groups[1].Value);
                     }
                 }
 
@@ -331,9 +337,9 @@ namespace Velmera
                             //----------------------------------------------------//
                             lcSqlstatement = "SELECT EXCH_CTRL_TABLE.EXCHANGECODE EXCHANGE, ";
 
-                            // The exchange code is selected twice under the same alias EXCHANGE.
-                            // The second copy turns B, S and C into BSE, NSE and CSE and passes
-                            // any other code through unchanged.
+                            // The exchange code is selected twice under the same alias EXCHANGE, so
+                            // ORDER BY names the column itself. The second copy turns B, S and C
+                            // into BSE, NSE and CSE and passes any other code through unchanged.
                             lcSqlstatement += "   DECODE(EXCH_CTRL_TABLE.EXCHANGECODE,  " +
                                               "            'B'  , 'BSE'," +
                                               "            'S'  , 'NSE'," +
@@ -367,11 +373,9 @@ namespace Velmera
                                               "					END EXPOSURE ," +
                                               " EXCHANGE_MARKETRATE.EFFECTIVEDATE ,EXCHANGE_MARKETRATE.LEDGERCLOSINGSTATUS, DATA_SESSION.SESSIONID";
 
-                            // DATA_SESSION is tied to the other tables only by MARKETDATE >=
-                            // BUSINESSDATE, so a market rate row appears once for every session
-                            // whose business date is on or before its market date. PROCESS_LOG
-                            // rows must be process code 1 and must carry the same date as the
-                            // market rate.
+                            // Only the session tndatasessionid of firm gcFirmnumber: its market
+                            // rates dated on or after its business date. PROCESS_LOG rows must be
+                            // process code 1 and must carry the same date as the market rate.
                             lcSqlstatement = lcSqlstatement +
 
                             //COMBINATION OF TABLES [EXCH_CTRL_TABLE --> EXCHANGE_MARKETRATE --> PROCESS_LOG -->DATA_SESSION]
@@ -385,7 +389,9 @@ namespace Velmera
                                                    "	  AND PROCESS_LOG.EXCHANGEID			= EXCH_CTRL_TABLE.EXCHANGECODE 		" +
                                                    "	  AND PROCESS_LOG.PROCESSDATE			= EXCHANGE_MARKETRATE.MARKETDATE 	" +
                                                    "	  AND PROCESS_LOG.PROCESSCODE = 1									" +
-                                                   "   ORDER BY EXCHANGE, PROCESSDATE DESC,EXPOSURE ASC			 	   ";
+                                                   "	  AND EXCH_CTRL_TABLE.FIRMNUMBER = :FIRMNUMBER" +
+                                                   "	  AND DATA_SESSION.SESSIONID = :DATASESSIONID" +
+                                                   "   ORDER BY EXCH_CTRL_TABLE.EXCHANGECODE, PROCESSDATE DESC,EXPOSURE ASC			 	   ";
                         }
                         else
                         {
@@ -438,7 +444,7 @@ namespace Velmera
                             lcSqlstatement = "SELECT EXCH_CTRL_TABLE.EXCHANGECODE EXCHANGE," +
                                              "	 CASE EXCHANGE_MARKETRATE.RATETYPE WHEN 1 THEN 'OPEN PRICE'" +
                                              "                 			 WHEN 2 THEN 'CALL AUCTION PRICE' END AS TYPE," +
-                                             "	 EXCHANGE_MARKETRATE.RATE,EXCHANGE_MARKETRATE.MARKETDATE DATE,EXCHANGE_MARKETRATE.RATETYPE" +
+                                             "	 EXCHANGE_MARKETRATE.RATE,EXCHANGE_MARKETRATE.MARKETDATE \"DATE\",EXCHANGE_MARKETRATE.RATETYPE" +
                                              "	 FROM EXCH_CTRL_TABLE,EXCHANGE_MARKETRATE" +
                                              "	 WHERE EXCH_CTRL_TABLE.FIRMNUMBER = :FIRMNUMBER" +
                                              "		 AND EXCHANGE_MARKETRATE.MARKETDATE = TRUNC (SYSDATE)" +
@@ -480,16 +486,19 @@ namespace Velmera
 
                 // The data adapter is kept in the moDataadapter field and replaced on every call.
                 moDataadapter = new OracleDataAdapter(lcSqlstatement, gcConn);
-                // Only the two start-of-day statements contain the :FIRMNUMBER placeholder, so the
-                // parameter is bound only when tnAngleselection is not 1. Binding it for the
-                // end-of-day statements would add a parameter the SQL does not use; leaving it out
-                // here would fail the start-of-day queries.
-                if (tnAngleselection != 1)
+                // Every statement but the end-of-day derivatives one contains the :FIRMNUMBER
+                // placeholder, and the end-of-day cash one :DATASESSIONID after it; each parameter
+                // is bound only where its placeholder is.
+                if (tnAngleselection != 1 || !tlDerivatives)
                 {
                     // A null gcFirmnumber is sent as DBNull. The comparison
                     // EXCH_CTRL_TABLE.FIRMNUMBER = NULL is never true in Oracle, so the
-                    // start-of-day queries then return no rows.
+                    // queries then return no rows.
                     moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("FIRMNUMBER", (object)gcFirmnumber ?? DBNull.Value));
+                }
+                if (tnAngleselection == 1 && !tlDerivatives)
+                {
+                    moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("DATASESSIONID", tndatasessionid));
                 }
                 // The derivative queries cap MDATE at today. For a row dated on or before today
                 // both BETWEEN bounds equal MDATE, so the row passes. For a row dated tomorrow
@@ -509,11 +518,11 @@ namespace Velmera
             catch (Exception lo_Exc)
             {
                 int lnErrorLineNo = 0;
-                if (Regex.IsMatch(lo_Exc.StackTrace, "line"))
+                if (Regex.IsMatch(lo_Exc.StackTrace, "line \\d"))
                 {
                     if (Regex.Match(lo_Exc.StackTrace, "line").Index > 0)
                     {
-                        lnErrorLineNo = Convert.ToInt32(lo_Exc.StackTrace.Substring(lo_Exc.StackTrace.IndexOf("line", 0) + 6));
+                        lnErrorLineNo = Convert.ToInt32(Regex.Match(lo_Exc.StackTrace, "line (\\d+)").Groups[1].Value);
                     }
                 }
 
