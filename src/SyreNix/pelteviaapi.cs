@@ -21,7 +21,7 @@ namespace SyreNix
         /// </summary>
         public DataSet getFinancialstmt(DateTime tdStartdate, DateTime tdEnddate, int tnIgnorefirmnumber, string tcClientcode, int tnAngleselection, int tnParticularexchange, string tcExchangecode, ldclasslibrary loVelmera, LdAddon.ldclasslibrary loLdAddon, int tnEconfirmFlag, int tnPrintacctwithouttran,string tcFirmFilter )
         {
-            string lcSql = null;
+            string lcbill_curtype = null;
             string lcsqlbillcurtype = null;
             DataTable loDatatable = new DataTable();
             // This is a complete " and ..." clause, unlike the other reports, which pass only the
@@ -64,20 +64,20 @@ namespace SyreNix
                 lcsqlbillcurtype = "select bill_curtype  from  client_vw client where firm_number in ( " + tcFirmFilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcsqlbillcurtype, loVelmera.gcConn);
                 loVelmera.moDataadapter.Fill(loDatatable);
-                // With no row, lcSql stays null and the statement still runs with no bill
+                // With no row, lcbill_curtype stays null and the statement still runs with no bill
                 // currency. This differs from the other reports, which stop here.
                 if (loDatatable.Rows.Count > 0)
                 {
-                    lcSql = Convert.ToString(loDatatable.Rows[0]["bill_curtype"]);
+                    lcbill_curtype = Convert.ToString(loDatatable.Rows[0]["bill_curtype"]);
                 }
                 financestmt loFinancestmt = new financestmt();
                 DataSet dsFinalCashBank;          
-                dsFinalCashBank = loFinancestmt.getFinancialstatement(tdStartdate, tdEnddate, 0, tnAngleselection, 0, "", "", lcClientfilter, "", 0, 0, tnParticularexchange, tcExchangecode, 1, lcSql, loVelmera.gcFirmnumber, loVelmera, tnEconfirmFlag, tnPrintacctwithouttran, 0);
+                dsFinalCashBank = loFinancestmt.getFinancialstatement(tdStartdate, tdEnddate, 0, tnAngleselection, 0, "", "", lcClientfilter, "", 0, 0, tnParticularexchange, tcExchangecode, 1, lcbill_curtype, loVelmera.gcFirmnumber, loVelmera, tnEconfirmFlag, tnPrintacctwithouttran, 0);
                 // The callee reports through gcErrormessage. A null status skips the check, and
                 // any text not starting with "OK" replaces the result with an empty DataSet.
                 if (loVelmera.gcErrormessage != null)
                 {
-                    if (loVelmera.gcErrormessage.ToString().Substring(0, 2) != "OK")
+                    if (loVelmera.gcErrormessage.Substring(0, 2) != "OK")
                     {
                         dsFinalCashBank = new DataSet();
                     }
@@ -97,7 +97,7 @@ namespace SyreNix
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "([a-z(##)A-Z]+?)[(]").Index > 0)
                     {
-                        lcPlinemethod = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6));
+                        lcPlinemethod = ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6);
                     }
                 }
 
@@ -172,11 +172,11 @@ namespace SyreNix
                     }
                     return default(DataTable);
                 }
-                globaldetails llDbtcrdistribution = new globaldetails();
-                loDatatable = llDbtcrdistribution.geteachtranprofitloss(tnEntireexchange, tcExchange, tnEntirebooktype, tcBooktypecode, tnStartsettlement, tnEndSettlement, tdStartdate, tdEnddate, 0, tnAngleselection, 0, "", lcClientfilter, "", "", loVelmera, tcFirmfilter, loLdAddon, tnMarkethistory, tdMarketdate, false, "", 0, "", 0);
+                globaldetails loGlobaldetails = new globaldetails();
+                loDatatable = loGlobaldetails.geteachtranprofitloss(tnEntireexchange, tcExchange, tnEntirebooktype, tcBooktypecode, tnStartsettlement, tnEndSettlement, tdStartdate, tdEnddate, 0, tnAngleselection, 0, "", lcClientfilter, "", "", loVelmera, tcFirmfilter, loLdAddon, tnMarkethistory, tdMarketdate, false, "", 0, "", 0);
                 if (loVelmera.gcErrormessage != null)
                 {
-                    if (loVelmera.gcErrormessage.ToString().Substring(0, 2) != "OK")
+                    if (loVelmera.gcErrormessage.Substring(0, 2) != "OK")
                     {
                         if (loVelmera.gcConn.State == ConnectionState.Open)
                         {
@@ -209,7 +209,7 @@ namespace SyreNix
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "([a-z(##)A-Z]+?)[(]").Index > 0)
                     {
-                        lcPlinemethod = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6));
+                        lcPlinemethod = ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6);
                     }
                 }
 
@@ -245,7 +245,7 @@ namespace SyreNix
             string lcSQROA = string.Empty;
             string lcSQBOA = string.Empty;
             int b;
-            Initmargincalc IlLiquideq;
+            Initmargincalc loInitmargincalc;
             string lcFirm;
             try
             {
@@ -278,7 +278,7 @@ namespace SyreNix
                 }
                 lcSql = "select bill_curtype  from  client_vw client where firm_number in ( " + tcFirmFilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcSql, loVelmera.gcConn);
-                int aFilled = loVelmera.moDataadapter.Fill(loDatatable);
+                loVelmera.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count > 0)
                 {
                     // The bill currency is read only to confirm that a row exists. Its value is
@@ -294,7 +294,6 @@ namespace SyreNix
                     }
                     return default(DataSet);
                 }
-                loDTtcphrasedesc = new DataTable();
                 loDTtcphrasedesc = loLdAddon.getSettlementmaster(1, 9, "", "", 0, tdTransactiondate, loVelmera);
                 if (loVelmera.gcErrormessage != null)
                 {
@@ -442,22 +441,22 @@ namespace SyreNix
                 // The rows are already copied into the lists, so the table is cleared before the
                 // margin calculation runs.
                 loDTtcphrasedesc.Clear();
-                IlLiquideq = new Initmargincalc();
-                DataSet lnTdepleabal = IlLiquideq.Initialmargin(tnAngleselection, tcClientcode, "", "", "", tlGlobalos, "", "", "", lcSQN, lcSQB, lcSQP, loVelmera, "", lcSQBOA, lcSQROA, "", "", tnMarkethistory, tdMarketdate, tcProductfilter, loLdAddon, "", "", tdTransactiondate, lctcphrasecodepending, "", "", tnOnlyliquid, tnOnlyApproved, tdIlliquiddate, tdPreviousdate, "", false, 0);
+                loInitmargincalc = new Initmargincalc();
+                DataSet loInitialmargin = loInitmargincalc.Initialmargin(tnAngleselection, tcClientcode, "", "", "", tlGlobalos, "", "", "", lcSQN, lcSQB, lcSQP, loVelmera, "", lcSQBOA, lcSQROA, "", "", tnMarkethistory, tdMarketdate, tcProductfilter, loLdAddon, "", "", tdTransactiondate, lctcphrasecodepending, "", "", tnOnlyliquid, tnOnlyApproved, tdIlliquiddate, tdPreviousdate, "", false, 0);
                 // A status not starting with "OK" returns an empty DataSet rather than null, so
                 // callers can tell a calculation failure from a refused request.
                 if (loVelmera.gcErrormessage != null)
                 {
-                    if (loVelmera.gcErrormessage.ToString().Substring(0, 2) != "OK")
+                    if (loVelmera.gcErrormessage.Substring(0, 2) != "OK")
                     {
-                        lnTdepleabal = new DataSet();
+                        loInitialmargin = new DataSet();
                     }
                 }
                 if (loVelmera.gcConn.State == ConnectionState.Open)
                 {
                     loVelmera.gcConn.Close();
                 }
-                return lnTdepleabal;
+                return loInitialmargin;
             }
             catch (Exception ex)
             {
@@ -466,7 +465,7 @@ namespace SyreNix
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "([a-z(##)A-Z]+?)[(]").Index > 0)
                     {
-                        lcPlinemethod = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6));
+                        lcPlinemethod = ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6);
                     }
                 }
 
@@ -493,7 +492,7 @@ namespace SyreNix
             string lcFirm;
             bool llcheckorder;
             string lcbill_curtype;
-            globaldetails llDbnetposition;
+            globaldetails loGlobaldetails;
             try
             {
                 if (loVelmera.gcConn.State != ConnectionState.Open)
@@ -526,7 +525,7 @@ namespace SyreNix
 
                 lcsqlbillcurtype = "select bill_curtype  from  client_vw client where firm_number in ( " + tcFirmFilter + ")  and  client.clientcode='" + Quotesql(tcClientcode) + "'";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcsqlbillcurtype, loVelmera.gcConn);
-                int aFilled = loVelmera.moDataadapter.Fill(loDatatable);
+                loVelmera.moDataadapter.Fill(loDatatable);
                 lcClientfilter = string.Empty;
                 if (loDatatable.Rows.Count > 0)
                 {
@@ -547,11 +546,11 @@ namespace SyreNix
 
                 // The order check is turned off for this report.
                 llcheckorder = false;
-                llDbnetposition = new globaldetails();
-                loDatatable = llDbnetposition.globalnetoutstandingposition(1, "", 1, "", tnStartsettlement, tnEndsettlement, tdStartdate, tdEnddate, 0, tnAngleselection, 0, "", "", "", 0, "", "", llcheckorder, lcClientfilter, 0, tnMarkethistory, tdMarketdate, tcFirmFilter, loVelmera, "", "", loLdAddon, false, -1, "", "", 0);
+                loGlobaldetails = new globaldetails();
+                loDatatable = loGlobaldetails.globalnetoutstandingposition(1, "", 1, "", tnStartsettlement, tnEndsettlement, tdStartdate, tdEnddate, 0, tnAngleselection, 0, "", "", "", 0, "", "", llcheckorder, lcClientfilter, 0, tnMarkethistory, tdMarketdate, tcFirmFilter, loVelmera, "", "", loLdAddon, false, -1, "", "", 0);
                 if (loVelmera.gcErrormessage != null)
                 {
-                    if (loVelmera.gcErrormessage.ToString().Substring(0, 2) != "OK")
+                    if (loVelmera.gcErrormessage.Substring(0, 2) != "OK")
                     {
                         if (loVelmera.gcConn.State == ConnectionState.Open)
                         {
@@ -582,7 +581,7 @@ namespace SyreNix
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "([a-z(##)A-Z]+?)[(]").Index > 0)
                     {
-                        lcPlinemethod = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6));
+                        lcPlinemethod = ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6);
                     }
                 }
 
@@ -656,7 +655,7 @@ namespace SyreNix
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "([a-z(##)A-Z]+?)[(]").Index > 0)
                     {
-                        lcPlinemethod = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6));
+                        lcPlinemethod = ex.StackTrace.Substring(ex.StackTrace.IndexOf("HRM", 0) + 6);
                     }
                 }
 
