@@ -160,13 +160,13 @@ namespace Velmera
         {
             try
             {
-                if (!System.IO.Directory.Exists(AppDomain.CurrentDomain.BaseDirectory.ToString() + "ErrorLog\\"))
+                if (!System.IO.Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "ErrorLog\\"))
                 {
-                    System.IO.DirectoryInfo loDir = System.IO.Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory.ToString() + "ErrorLog\\");
+                    System.IO.Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "ErrorLog\\");
                 }
 
                 //ADDED ON 24/11/2014 TO OVERCOME THE PROBLEM OF FILENOTFOUND EXCEPTION WHEN MULTIPLE USERS ARE TRYING TO WRITE THE SAME FILE
-                System.IO.FileStream lo_Fstream2 = new System.IO.FileStream(AppDomain.CurrentDomain.BaseDirectory.ToString() + "ErrorLog\\ErrLog.txt", System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+                System.IO.FileStream lo_Fstream2 = new System.IO.FileStream(AppDomain.CurrentDomain.BaseDirectory + "ErrorLog\\ErrLog.txt", System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
                 // Opening the file with OpenOrCreate and closing it at once makes sure ErrLog.txt
                 // exists before the Append stream below opens it. FileShare.ReadWrite on both
                 // opens lets other processes write to the same log at the same time.
@@ -185,7 +185,7 @@ namespace Velmera
                 long lnWorkingSet64 = System.Diagnostics.Process.GetCurrentProcess().WorkingSet64;
                 // Append mode positions the stream at the end of the file, so earlier entries are
                 // kept, and Write is the only access Append allows.
-                System.IO.FileStream lo_FStream = new System.IO.FileStream(AppDomain.CurrentDomain.BaseDirectory.ToString() + "ErrorLog\\ErrLog.txt", System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
+                System.IO.FileStream lo_FStream = new System.IO.FileStream(AppDomain.CurrentDomain.BaseDirectory + "ErrorLog\\ErrLog.txt", System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
                 System.IO.StreamWriter lo_StreamWriter = new System.IO.StreamWriter(lo_FStream);
                 lo_StreamWriter.WriteLine("-------------------------------------------------------------------------------");
                 lo_StreamWriter.WriteLine("USER LOGIN COMBINATION.." + tcUserlogin);
@@ -208,16 +208,16 @@ namespace Velmera
                 // OpenSubKey returns null when a key is missing, and GetValue returns null when a
                 // value is missing; a null value is written as an empty placeholder in the
                 // formatted lines.
-                RegistryKey lo_registri = Registry.LocalMachine;
-                lo_registri = lo_registri.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0");
-                Object lo_ProcessNameValue = lo_registri.GetValue("ProcessorNameString");
-                lo_registri.Close();
+                RegistryKey lo_ProcessNameRegistry = Registry.LocalMachine;
+                lo_ProcessNameRegistry = lo_ProcessNameRegistry.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0");
+                Object lo_ProcessNameValue = lo_ProcessNameRegistry.GetValue("ProcessorNameString");
+                lo_ProcessNameRegistry.Close();
                 lo_StreamWriter.WriteLine("NAME OF THE PROCESSOR..{0}", lo_ProcessNameValue);
-                RegistryKey lo_registry = Registry.LocalMachine;
-                lo_registry = lo_registry.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0");
-                Object lo_ProcessMheValue = lo_registry.GetValue("~MHz");
-                lo_registry.Close();
-                lo_StreamWriter.WriteLine("MHZ OF THE PROCESSOR..{0}", lo_ProcessMheValue);
+                RegistryKey lo_ProcessMhzRegistry = Registry.LocalMachine;
+                lo_ProcessMhzRegistry = lo_ProcessMhzRegistry.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0");
+                Object lo_ProcessMhzValue = lo_ProcessMhzRegistry.GetValue("~MHz");
+                lo_ProcessMhzRegistry.Close();
+                lo_StreamWriter.WriteLine("MHZ OF THE PROCESSOR..{0}", lo_ProcessMhzValue);
 
                 RegistryKey lo_CentralProcessRegistry = Registry.LocalMachine;
                 lo_CentralProcessRegistry = lo_CentralProcessRegistry.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Environment");
@@ -275,7 +275,7 @@ namespace Velmera
                 {
                     if (Regex.Match(Exc.StackTrace, "line").Index > 0)
                     {
-                        lcErrLineNo = Convert.ToString(Regex.Match(Exc.StackTrace, "line (\\d+)").Groups[1].Value);
+                        lcErrLineNo = Regex.Match(Exc.StackTrace, "line (\\d+)").Groups[1].Value;
                     }
                 }
 
